@@ -15,6 +15,9 @@ using Il2Cpp;
 using Il2CppInterop.Runtime.InteropTypes.Arrays;
 using Il2CppActiveRagdoll;
 
+// MelonLoader loads only the class that this attribute names.
+[assembly: MelonInfo(typeof(HealOnKill.Core), "HealOnKill", "1.0.0", null)]
+
 namespace HealOnKill
 {
     public class Core : MelonMod
