@@ -1,5 +1,5 @@
 /*
- * Stand-in for Unity's engine: a scene of plain live objects, nothing rendered. The host sets Time.
+ * Stand-in for Unity's engine: a scene of plain live objects, nothing rendered. The host sets Time and Application.
  */
 using System;
 using System.Collections.Generic;
