@@ -117,8 +117,7 @@ namespace HealOnKill
                 // If reading isDead throws, that enemy is skipped and its entry is left unchanged.
                 try { dead = s.isDead; }
                 catch { continue; }
-                bool prev;
-                if (_dead.TryGetValue(id, out prev) && dead && !prev) OnKill();
+                if (_dead.TryGetValue(id, out bool prev) && dead && !prev) OnKill();
                 _dead[id] = dead;
             }
         }
