@@ -166,8 +166,8 @@ namespace HealOnKill
                 float fov = _cam.fieldOfView > 1f ? _cam.fieldOfView : 60f;
                 // Frustum height at the quad's 0.3 distance; a fov of 60 gives about 0.35, and the
                 // 1.4 factor oversizes the unit quad to cover the view edges.
-                float half = 0.6f * Mathf.Tan(fov * 0.5f * Mathf.Deg2Rad);
-                _flash.transform.localScale = new Vector3(half * _cam.aspect * 1.4f, half * 1.4f, 1f);
+                float height = 0.6f * Mathf.Tan(fov * 0.5f * Mathf.Deg2Rad);
+                _flash.transform.localScale = new Vector3(height * _cam.aspect * 1.4f, height * 1.4f, 1f);
                 _flashMat = new Material(shader);
                 _flash.GetComponent<Renderer>().material = _flashMat;
             }
